@@ -43,7 +43,7 @@ namespace AlveTro.utils
       string CurrPath = DirectoryUtils.GetCurrentExePath();
       // The order of returned files is not guaranteed, so with several "*.default" files the one
       // picked is arbitrary.
-      var Files = Directory.GetFiles(CurrPath, "*.default");
+      var Files = System.IO.Directory.GetFiles(CurrPath, "*.default");
       if (Files == null || Files.Length == 0)
         throw new Exception("לא מוגדר פרופיל ברירת מחדל, נא להתקין את התוכנה שוב");
       else
@@ -272,7 +272,7 @@ namespace AlveTro.utils
       try
       {
         string CurrPath = DirectoryUtils.GetCurrentExePath();
-        var Files = Directory.GetFiles(CurrPath, "profile*.config");
+        var Files = System.IO.Directory.GetFiles(CurrPath, "profile*.config");
         if (Files != null)
         {
           foreach (var File in Files)
@@ -308,7 +308,7 @@ namespace AlveTro.utils
       try
       {
         string CurrPath = DirectoryUtils.GetCurrentExePath();
-        var Files = Directory.GetFiles(CurrPath, "profile*.config");
+        var Files = System.IO.Directory.GetFiles(CurrPath, "profile*.config");
         if (Files != null)
         {
           foreach (var File in Files)

@@ -151,7 +151,7 @@ namespace CyraLio.utils
 
                     for (int i = 0; i < extracted.Count; i++) {
 
-                        if (i > int.Parse(profile.EmailSettings.FirstNumberOfEmails)) {
+                        if (i >= int.Parse(profile.EmailSettings.FirstNumberOfEmails)) {
                             continue;
                         }
                         emails.Add(extracted[i]);

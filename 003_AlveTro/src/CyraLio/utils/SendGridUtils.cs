@@ -126,7 +126,7 @@ namespace CyraLio.utils
                     // AUTOMATION_ERROR by the outer catch.
                     for(int i = 0; i < extracted.Count; i++) {
 
-                        if (i > int.Parse(profile.EmailSettings.FirstNumberOfEmails)) {
+                        if (i >= int.Parse(profile.EmailSettings.FirstNumberOfEmails)) {
                             continue;
                         }
                         emails.Add(extracted[i]);
