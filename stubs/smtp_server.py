@@ -21,7 +21,7 @@ port, user, password, folder = int(sys.argv[1]), sys.argv[2], sys.argv[3], pathl
 def authenticator(server, session, envelope, mechanism, auth_data):
     ok = (isinstance(auth_data, LoginPassword)
           and auth_data.login.decode() == user and auth_data.password.decode() == password)
-    return AuthResult(success=ok)
+    return AuthResult(success=ok, handled=False)
 
 
 class Handler:

@@ -7,7 +7,7 @@ dotnet build "$root/ZENVIRENAutoSign.slnx" -nologo -v q
 work=$(mktemp -d)
 free_port() { /usr/bin/python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])'; }
 export SMTP_PORT=$(free_port) SENDGRID_PORT=$(free_port) SMTP_FOLDER=$work/smtp SENDGRID_FOLDER=$work/sendgrid
-/usr/bin/python3 "$root/stubs/smtp_server.py" "$SMTP_PORT" tester secret "$SMTP_FOLDER" & smtp=$!
+/usr/bin/python3 "$root/stubs/smtp_server.py" "$SMTP_PORT" tester@example.com secret "$SMTP_FOLDER" & smtp=$!
 /usr/bin/python3 "$root/stubs/sendgrid_server.py" "$SENDGRID_PORT" test-key "$SENDGRID_FOLDER" & sendgrid=$!
 trap 'kill $smtp $sendgrid; rm -rf "$work"' EXIT
 for port in "$SMTP_PORT" "$SENDGRID_PORT"; do
