@@ -9,6 +9,6 @@ dotnet build "$root/ZENVIRENAutoSign.slnx" -nologo -v q
 out=$root/001_ZENVIRENAutoSignService/bin/Debug/net48
 bash "$root/stubs/ZENVIRENPrinterAction/launcher.sh" "$out"
 cd "$out"
-export MONO_IOMAP=all MONO_PATH="$root/stubs/ZENVIRENPrinterAction/bin/Debug/net48" PATH="$root/stubs/bin:$PATH"
+export MONO_IOMAP=all MONO_ENV_OPTIONS=--debug MONO_PATH="$root/stubs/ZENVIRENPrinterAction/bin/Debug/net48" PATH="$root/stubs/bin:$PATH"
 export PCSC_READERS="${PCSC_READERS-Reader 0=3B8F8001804F0CA000000306030001000000006A}"
 exec mono-service --no-daemon -l:"$out/service.lock" ZENVIRENAutoSign_Service.exe

@@ -14,5 +14,5 @@ for port in "$SMTP_PORT" "$SENDGRID_PORT"; do
   for _ in $(seq 50); do (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null && break; sleep 0.2; done
 done
 bash "$root/stubs/ZENVIRENPrinterAction/launcher.sh" "$root/tests/bin/Debug/net48"
-MONO_IOMAP=all MONO_PATH="$root/stubs/ZENVIRENPrinterAction/bin/Debug/net48" PATH="$root/stubs/bin:$PATH" \
+MONO_IOMAP=all MONO_ENV_OPTIONS=--debug MONO_PATH="$root/stubs/ZENVIRENPrinterAction/bin/Debug/net48" PATH="$root/stubs/bin:$PATH" \
   dotnet test "$root/tests/ZENVIRENAutoSign.Tests.csproj" --no-build "$@"
