@@ -100,10 +100,22 @@ namespace ZENVIRENAutoSign.Tests
             profile.DirectorySettings.NetworkDriveUser = "signer";
             TestSupport.MakePdf(Path.Combine(profile.DirectorySettings.Source, "a.pdf"), "a");
 
-            AlveTro.classes.SignProcess process = new AlveTro.classes.SignProcess(profile);
-            process.Sign();
+            string bin = TestSupport.NewFolder();
+            string calls = Path.Combine(bin, "calls.txt");
+            File.WriteAllText(Path.Combine(bin, "net"), "#!/bin/sh\necho \"$@\" >> '" + calls + "'\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "net")).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            try
+            {
+                new AlveTro.classes.SignProcess(profile).Sign();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
 
-            Assert.Equal(5, process.NetworkDrivesNames.Count);
+            Assert.Equal(5, File.ReadAllLines(calls).Count(l => l.StartsWith("use ") && l.Contains("/user:signer")));
             Assert.Equal(1, TestSupport.Signatures(Path.Combine(profile.DirectorySettings.Signed, "a.pdf")));
         }
     }
