@@ -149,11 +149,15 @@ namespace ZENVIRENAutoSign.Tests
         }
 
         [Fact]
-        public void RefusedSmtpLoginSendsNothing()
+        public void RefusedLoginsSendNothing()
         {
             profile.SMTPSettings.Password = "wrong";
+            profile.SMTPSettings.APIKey = "wrong-key";
 
             Assert.Equal(SendMailStatus.REASON.AUTOMATION_ERROR, SMTPUtils.SendMail(pdf, profile).Reason);
+            SendMailStatus sendGrid = SendGridUtils.SendMailAsync(pdf, profile).Result;
+            Assert.False(sendGrid.Success);
+            Assert.Equal(SendMailStatus.REASON.AUTOMATION_ERROR, sendGrid.Reason);
             Assert.Empty(SmtpMessages());
         }
 

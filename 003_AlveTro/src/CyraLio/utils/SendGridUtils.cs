@@ -192,11 +192,11 @@ namespace CyraLio.utils
                         var attachmentBytes = File.ReadAllBytes(attachment);
                         var base64AttachmentContent = Convert.ToBase64String(attachmentBytes);
                         var attachmentName = Path.GetFileName(attachment);
-                        SendSMTPSendGrid(profile.SMTPSettings.SendGridServer, profile.SMTPSettings.APIKey, email, base64FileContent, fileName, base64AttachmentContent, attachmentName);
+                        sendMailStatus.Success = SendSMTPSendGrid(profile.SMTPSettings.SendGridServer, profile.SMTPSettings.APIKey, email, base64FileContent, fileName, base64AttachmentContent, attachmentName);
                     } else {
-                        SendSMTPSendGrid(profile.SMTPSettings.SendGridServer, profile.SMTPSettings.APIKey, email, base64FileContent, fileName);
+                        sendMailStatus.Success = SendSMTPSendGrid(profile.SMTPSettings.SendGridServer, profile.SMTPSettings.APIKey, email, base64FileContent, fileName);
                     }
-                    sendMailStatus.Success = true;
+                    if (!sendMailStatus.Success) throw new Exception("SendGrid did not accept the message");
                     sendMailStatus.Reason = SendMailStatus.REASON.SUCCESS;
                     return sendMailStatus;
                 } catch (Exception ex2) {
