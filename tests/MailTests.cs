@@ -179,7 +179,7 @@ namespace ZENVIRENAutoSign.Tests
             Assert.Equal(Tuple.Create(STATUS.SignedNotSent, REASON.NoEmails), events["none.pdf"]);
             Assert.Equal(1, last.TotalSent);
             Assert.Equal(2, last.TotalSigned);
-            Assert.Equal(1, TestSupport.Signatures(Path.Combine(profile.DirectorySettings.Sent, "a.pdf")));
+            Assert.Equal(1, PDFUtils.GetTotalSignatures(Path.Combine(profile.DirectorySettings.Sent, "a.pdf")));
             Assert.Equal(2, Directory.GetFiles(profile.DirectorySettings.NotSent).Length);
             Assert.Single(Directory.GetFiles(outbox));
         }

@@ -37,9 +37,9 @@ namespace ZENVIRENAutoSign.Tests
                 for (int i = 0; i < 300 && Directory.GetFiles(source).Length > 0; i++)
                     Thread.Sleep(100);
 
-                Assert.Equal(1, TestSupport.Signatures(signed));
+                Assert.Equal(1, PDFUtils.GetTotalSignatures(signed));
                 Assert.True(File.Exists(Path.Combine(profile.DirectorySettings.NotSigned, "large.pdf")));
-                Assert.Equal(1, TestSupport.Signatures(Path.Combine(profile.DirectorySettings.NotSigned, "signed.pdf")));
+                Assert.Equal(1, PDFUtils.GetTotalSignatures(Path.Combine(profile.DirectorySettings.NotSigned, "signed.pdf")));
                 Assert.Equal(3, File.ReadAllLines(Directory.GetFiles(profile.DirectorySettings.Logs)[0]).Length);
             }
             finally

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using AlveTro.models;
+using AlveTro.utils;
 using Xunit;
 using static AlveTro.classes.SignProcess.FileEventHandlerArgs;
 
@@ -39,7 +40,7 @@ namespace ZENVIRENAutoSign.Tests
             Assert.Equal(1, last.TotalSigned);
             Assert.Equal(4, last.TotalFailed);
             Assert.Equal(5, last.Index);
-            Assert.Equal(1, TestSupport.Signatures(Path.Combine(profile.DirectorySettings.Signed, "good.pdf")));
+            Assert.Equal(1, PDFUtils.GetTotalSignatures(Path.Combine(profile.DirectorySettings.Signed, "good.pdf")));
             Assert.True(File.Exists(locked));
             Assert.Equal(new[] { "broken.pdf", "large.pdf", "signed.pdf" },
                 Directory.GetFiles(profile.DirectorySettings.NotSigned).Select(Path.GetFileName).OrderBy(n => n));
@@ -56,7 +57,7 @@ namespace ZENVIRENAutoSign.Tests
             AlveTro.classes.SignProcess.FileEventHandlerArgs last;
             Assert.Equal(STATUS.Signed, TestSupport.Sign(profile, out last)["a.pdf"].Item1);
 
-            Assert.Equal(1, TestSupport.Signatures(file));
+            Assert.Equal(1, PDFUtils.GetTotalSignatures(file));
             Assert.Empty(Directory.GetFiles(profile.DirectorySettings.Signed));
         }
 
@@ -74,7 +75,7 @@ namespace ZENVIRENAutoSign.Tests
             using (new FileStream(locked, FileMode.Open, FileAccess.Read, FileShare.None))
                 TestSupport.Sign(profile, out last);
 
-            Assert.Equal(1, TestSupport.Signatures(Path.Combine(profile.DirectorySettings.Signed, "client", "a.pdf")));
+            Assert.Equal(1, PDFUtils.GetTotalSignatures(Path.Combine(profile.DirectorySettings.Signed, "client", "a.pdf")));
             Assert.False(Directory.Exists(Path.Combine(source, "client")));
             Assert.True(Directory.Exists(Path.Combine(source, "kept")));
         }
@@ -89,7 +90,7 @@ namespace ZENVIRENAutoSign.Tests
             AlveTro.classes.SignProcess.FileEventHandlerArgs last;
             Assert.Empty(TestSupport.Sign(profile, out last));
 
-            Assert.Equal(0, TestSupport.Signatures(file));
+            Assert.Equal(0, PDFUtils.GetTotalSignatures(file));
         }
 
         [Fact]
@@ -116,7 +117,7 @@ namespace ZENVIRENAutoSign.Tests
             }
 
             Assert.Equal(5, File.ReadAllLines(calls).Count(l => l.StartsWith("use ") && l.Contains("/user:signer")));
-            Assert.Equal(1, TestSupport.Signatures(Path.Combine(profile.DirectorySettings.Signed, "a.pdf")));
+            Assert.Equal(1, PDFUtils.GetTotalSignatures(Path.Combine(profile.DirectorySettings.Signed, "a.pdf")));
         }
     }
 }

@@ -73,11 +73,6 @@ namespace ZENVIRENAutoSign.Tests
             return profile;
         }
 
-        public static int Signatures(string file)
-        {
-            return PDFUtils.GetTotalSignatures(file);
-        }
-
         /// <summary>
         /// Runs SignProcess as the service does and returns each file's event as it was raised:
         /// file name to (Status, Reason).
