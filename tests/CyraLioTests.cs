@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using CyraLio.models;
 using CyraLio.utils;
 using Newtonsoft.Json;
@@ -89,6 +90,17 @@ namespace ZENVIRENAutoSign.Tests
             Assert.False(SysUtils.OpenProcess("/no/such/program", "", true));
             Assert.False(SysUtils.OpenProcess(null));
             Assert.StartsWith("לא מותקן/שגיאה ", SysUtils.GetWindowsServiceStatus("ZENVIRENAutoSign_Service"));
+        }
+
+        [Fact]
+        public void OpenProcessWaitsForAChildWithMuchOutput()
+        {
+            string loud = "-c \"seq 200000\"";
+            Task<bool> sys = Task.Run(() => SysUtils.OpenProcess("/bin/sh", loud, true));
+            Task<bool> service = Task.Run(() => ZENVIRENAutoSign_Service.MainService.OpenProcess("/bin/sh", loud, true));
+
+            Assert.True(sys.Wait(20000) && sys.Result);
+            Assert.True(service.Wait(20000) && service.Result);
         }
 
         [Fact]

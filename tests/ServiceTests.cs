@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Threading;
 using AlveTro.models;
@@ -14,6 +15,41 @@ namespace ZENVIRENAutoSign.Tests
             public void Start() => OnStart(new string[0]);
             public void StopService() => OnStop();
             public Thread Worker => thread;
+        }
+
+        public class Starter : MarshalByRefObject
+        {
+            public bool StartFails()
+            {
+                try
+                {
+                    new Service().Start();
+                    return false;
+                }
+                catch (FormatException)
+                {
+                    return true;
+                }
+            }
+        }
+
+        [Fact]
+        public void StartFailsOnABadInterval()
+        {
+            AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+            setup.ConfigurationFile = Path.Combine(TestSupport.NewFolder(), "bad.config");
+            File.WriteAllText(setup.ConfigurationFile, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
+                .Replace("key=\"startInterval\" value=\"0\"", "key=\"startInterval\" value=\"soon\""));
+            AppDomain domain = AppDomain.CreateDomain("bad-start", null, setup);
+            try
+            {
+                Starter starter = (Starter)domain.CreateInstanceAndUnwrap(typeof(Starter).Assembly.FullName, typeof(Starter).FullName);
+                Assert.True(starter.StartFails());
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         [Fact]

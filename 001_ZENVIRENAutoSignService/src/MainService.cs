@@ -36,8 +36,8 @@ namespace ZENVIRENAutoSign_Service
                 Logger.Log(Logger.LOG_LEVEL.Info, "Loading Configurations Started", Logger.LOGGER_NAME.Service);
 
                 // Settings hold seconds; multiplying by 1000 gives milliseconds for Thread.Sleep,
-                // e.g. 30 becomes 30000. A missing or non-numeric key throws here and the service
-                // is left running with no worker thread.
+                // e.g. 30 becomes 30000. A missing or non-numeric key throws here, and the start
+                // fails.
                 startInterval = int.Parse(ConfigurationManager.AppSettings["startInterval"]) * 1000;
                 sleepInterval = int.Parse(ConfigurationManager.AppSettings["sleepInterval"]) * 1000;
                 zenvirenAutoSign = ConfigurationManager.AppSettings["zenvirenAutoSign"];
@@ -65,6 +65,7 @@ namespace ZENVIRENAutoSign_Service
             catch (Exception ex)
             {
                 Logger.Log(Logger.LOG_LEVEL.Warn, "Failed Starting Service zenvirenAutoSignM Service,  See Exception:" + ex.Message, Logger.LOGGER_NAME.Service);
+                throw;
             }
         }
 
@@ -137,6 +138,9 @@ namespace ZENVIRENAutoSign_Service
             // With UseShellExecute false, the runas verb has no effect on elevation.
             p.StartInfo.Verb = "runas";
             p.Start();
+            // The output is read as it comes, so a child that writes a lot never fills the pipe
+            // while this call waits.
+            p.BeginOutputReadLine();
 
             if (waitForExit)
                 p.WaitForExit();

@@ -83,8 +83,9 @@ namespace CyraLio.utils
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.UseShellExecute = false;
                 p.Start();
-                // Output is redirected but never read, so a child that writes a lot can fill the
+                // The output is read as it comes, so a child that writes a lot never fills the
                 // pipe while this call waits.
+                p.BeginOutputReadLine();
                 if (waitForExit)
 
                     p.WaitForExit();
