@@ -79,6 +79,12 @@ namespace ZENVIRENAutoSign.Tests
             Assert.Contains("To: alice@one.example; bob@two.example; carol@three.example", message);
             Assert.Contains("Attachment: " + pdf, message);
             Assert.Contains("Subject: Signed", message);
+
+            File.Delete(Directory.GetFiles(outbox).Single());
+            profile.EmailSettings.MailIgnoreDomains = "x.example, two.example";
+            profile.EmailSettings.MailIgnoreEmails = "x@x.example, carol@three.example";
+            Assert.True(OutlookUtils.SendMail(pdf, profile).Success);
+            Assert.Contains("To: alice@one.example" + Environment.NewLine, File.ReadAllText(Directory.GetFiles(outbox).Single()));
         }
 
         [Fact]

@@ -38,6 +38,7 @@ namespace ZENVIRENAutoSign.Tests
             settings.FileLimitSettings.Max = 777;
             settings.EmailSettings.SendToFirstNumberOfEmails = true;
             settings.SMTPSettings.Server = "127.0.0.1";
+            settings.SignSettings.SignAppPath = "/opt/signing";
             SettingsUtil.Save(SettingsUtil.GetConfiguration(file), settings);
 
             Settings read = SettingsUtil.GetSettings(SettingsUtil.GetConfiguration(file));
@@ -46,6 +47,7 @@ namespace ZENVIRENAutoSign.Tests
             Assert.Equal(777, read.FileLimitSettings.Max);
             Assert.True(read.EmailSettings.SendToFirstNumberOfEmails);
             Assert.Equal("127.0.0.1", read.SMTPSettings.Server);
+            Assert.Equal("/opt/signing", read.SignSettings.SignAppPath);
             Assert.EndsWith("profile-1\\IN", read.DirectorySettings.Source);
 
             SettingsUtil.DeleteProfile(read);
@@ -63,6 +65,17 @@ namespace ZENVIRENAutoSign.Tests
 
             Assert.Equal(new[] { "profile-2" }, SettingsUtil.GetActiveProfiles().Keys);
             Assert.Equal(2, SettingsUtil.GetProfiles().Count);
+        }
+
+        [Fact]
+        public void NewProfileAfterADeletionTakesAFreeNumber()
+        {
+            Configuration first = SettingsUtil.CreateNewProfile();
+            SettingsUtil.CreateNewProfile();
+            SettingsUtil.DeleteProfile(SettingsUtil.GetSettings(first));
+
+            Assert.Equal("profile-3", SettingsUtil.GetSettings(SettingsUtil.CreateNewProfile()).ProfileSettings.Name);
+            Assert.Equal("2", SettingsUtil.GetConfiguration(SettingsUtil.GetProfileFile("profile-2")).AppSettings.Settings["Profile.Number"].Value);
         }
 
         [Fact]

@@ -110,13 +110,15 @@ namespace ZENVIRENAutoSign.Tests
             try
             {
                 new AlveTro.classes.SignProcess(profile).Sign();
+                new AlveTro.classes.SignProcess(profile);
             }
             finally
             {
                 Environment.SetEnvironmentVariable("PATH", path);
             }
 
-            Assert.Equal(5, File.ReadAllLines(calls).Count(l => l.StartsWith("use ") && l.Contains("/user:signer")));
+            Assert.Equal(10, File.ReadAllLines(calls).Count(l => l.StartsWith("use ") && l.Contains("/user:signer")));
+            Assert.Equal(5, File.ReadAllLines(calls).Count(l => l.EndsWith(" /delete /y")));
             Assert.Equal(1, PDFUtils.GetTotalSignatures(Path.Combine(profile.DirectorySettings.Signed, "a.pdf")));
         }
     }

@@ -6,7 +6,7 @@ using UglyToad.PdfPig.DocumentLayoutAnalysis.TextExtractor;
 
 namespace Spire.Pdf
 {
-    public class PdfDocument
+    public class PdfDocument : System.IDisposable
     {
         public PdfPageCollection Pages { get; private set; } = new PdfPageCollection(new List<PdfPageBase>());
 
@@ -14,6 +14,13 @@ namespace Spire.Pdf
         {
             using (UglyToad.PdfPig.PdfDocument document = UglyToad.PdfPig.PdfDocument.Open(fileName))
                 Pages = new PdfPageCollection(document.GetPages().Select(p => new PdfPageBase(ContentOrderTextExtractor.GetText(p))).ToList());
+        }
+
+        /// <summary>
+        /// Nothing stays open: the file is closed as soon as its text is read.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 

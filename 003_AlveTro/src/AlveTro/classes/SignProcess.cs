@@ -18,10 +18,10 @@ namespace AlveTro.classes
     public class SignProcess
     {
         /// <summary>
-        /// Letters mapped for this run. Indexes 0 to 4 hold Source, Signed, NotSent, NotSigned and
-        /// Sent, in that order.
+        /// Letters mapped by the latest run; the next run disconnects them before it maps its own.
+        /// Indexes 0 to 4 hold Source, Signed, NotSent, NotSigned and Sent, in that order.
         /// </summary>
-        public List<string> NetworkDrivesNames { get; set; } = new List<string>();
+        public static List<string> NetworkDrivesNames { get; set; } = new List<string>();
 
         public Settings Profile { get; set; } = new Settings();
 
@@ -55,6 +55,9 @@ namespace AlveTro.classes
             {
                 this.Profile = profile;
                 StartSignTime = DateTime.Now;
+
+                if (String.IsNullOrEmpty(profile.DirectorySettings.Source))
+                    SettingsUtil.CreateFolders(profile);
 
                 if (profile.DirectorySettings.UseNetworkDrive)
                 {
@@ -129,9 +132,6 @@ namespace AlveTro.classes
                     else
                         Files = Directory.GetFiles(profile.DirectorySettings.Source, "*.pdf", SearchOption.TopDirectoryOnly);
                 }
-
-                if (String.IsNullOrEmpty(profile.DirectorySettings.Source))
-                    SettingsUtil.CreateFolders(profile);
 
                 // This counts every PDF found, including files later skipped as locked, out of
                 // range or already signed.
@@ -686,6 +686,12 @@ namespace AlveTro.classes
             catch (Exception ex)
             {
                 LoggingUtils.Log(LoggingUtils.LOG_LEVEL.ERROR, ex);
+                // A failure before the end was raised still ends the run for the listeners.
+                if (EndSignTime == default(DateTime))
+                {
+                    EndSignTime = DateTime.Now;
+                    OnEnd(new EventArgs());
+                }
             }
         }
     }

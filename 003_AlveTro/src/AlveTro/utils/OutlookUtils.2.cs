@@ -52,12 +52,16 @@ namespace AlveTro.utils
 
                 LoggingUtils.Log(LoggingUtils.LOG_LEVEL.DEBUG, "Set from:" + Profile.EmailSettings.From);
                 // Sent-on-behalf name and Sender both come from the profile, so the From settings
-                // must hold a name Outlook accepts.
+                // must hold a name Outlook accepts. A new item has no Sender yet, and then the
+                // sent-on-behalf name alone names the sender.
                 mail.SentOnBehalfOfName = Profile.EmailSettings.From;
 
                 LoggingUtils.Log(LoggingUtils.LOG_LEVEL.DEBUG, $"Set from: Address{Profile.EmailSettings.FromAddress}, Display Name: {Profile.EmailSettings.From}");
-                mail.Sender.Address = Profile.EmailSettings.FromAddress;
-                mail.Sender.DisplayName = Profile.EmailSettings.From;
+                if (mail.Sender != null)
+                {
+                    mail.Sender.Address = Profile.EmailSettings.FromAddress;
+                    mail.Sender.DisplayName = Profile.EmailSettings.From;
+                }
 
                 LoggingUtils.Log(LoggingUtils.LOG_LEVEL.DEBUG, "Set to: " + Profile.EmailSettings.To);
                 Recipients recipients = (Recipients)mail.Recipients;

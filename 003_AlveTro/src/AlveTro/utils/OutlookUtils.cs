@@ -52,10 +52,10 @@ namespace AlveTro.utils
                    
                 List<string> domainIgnoreList = new List<string>();                    
                 List<string> emailIgnoreList = new List<string>();                    
-                if(!string.IsNullOrEmpty(profile.EmailSettings.MailIgnoreEmails)) emailIgnoreList = profile.EmailSettings.MailIgnoreEmails.Split(',').ToList();
-                // Entries are not trimmed. Domains must then match exactly (ignoring case), so
-                // "x.com, y.com" leaves " y.com" unable to match.
-                if (!string.IsNullOrEmpty(profile.EmailSettings.MailIgnoreDomains)) domainIgnoreList = profile.EmailSettings.MailIgnoreDomains.Split(',').ToList();
+                if(!string.IsNullOrEmpty(profile.EmailSettings.MailIgnoreEmails)) emailIgnoreList = profile.EmailSettings.MailIgnoreEmails.Split(',').Select(s => s.Trim()).ToList();
+                // Entries are trimmed, then must match exactly (ignoring case), so "x.com, y.com"
+                // ignores both domains.
+                if (!string.IsNullOrEmpty(profile.EmailSettings.MailIgnoreDomains)) domainIgnoreList = profile.EmailSettings.MailIgnoreDomains.Split(',').Select(s => s.Trim()).ToList();
 
                 //Remove invalid emails and ifnore per domain or email address 
                 for (int i = emailsToSend.Count - 1; i >= 0; i--)
@@ -73,7 +73,7 @@ namespace AlveTro.utils
                             emailsToSend.RemoveAt(i);
                         }
                         else if (emailIgnoreList
-                            .Where(s => s.ToLower().IndexOf(email.ToLower()) >= 0).Count() > 0)
+                            .Where(s => s.ToLower() == email.ToLower()).Count() > 0)
                         {
                             LoggingUtils.Log(LoggingUtils.LOG_LEVEL.DEBUG, "קובץ "+ file + "הוסר מייל "+emailsToSend[i] + ", נמצא ברשימת המיילים להתעלמות");
                             emailsToSend.RemoveAt(i);

@@ -40,7 +40,7 @@ namespace AlveTro.utils
         public static string ReadPdf(string fileName)
         {
             //Create a pdf document.
-            PdfDocument doc = new PdfDocument();
+            using PdfDocument doc = new PdfDocument();
             //Load an existing pdf document
             doc.LoadFromFile(fileName);
             

@@ -263,8 +263,7 @@ namespace AlveTro.utils
 
     /// <summary>
     /// Keys are the Profile.Name stored inside each file, defaulting to "profile"; values are file
-    /// paths. A repeated name makes Add throw, the catch ends the loop, and only files read before
-    /// it are returned.
+    /// paths. A repeated name keeps the last file read under it, and the scan goes on.
     /// </summary>
     public static Dictionary<string, string> GetProfiles()
     {
@@ -285,7 +284,7 @@ namespace AlveTro.utils
               Configuration config = ConfigurationManager.OpenMappedExeConfiguration(configFileMap, ConfigurationUserLevel.None);
               Settings settings = GetSettings(config);
               var profile = settings.ProfileSettings.Name;
-              profiles.Add(profile, File);
+              profiles[profile] = File;
             }
           }
         }
@@ -360,7 +359,7 @@ namespace AlveTro.utils
     /// </summary>
     public static void Save(Configuration config, Settings settings)
     {
-      config.AppSettings.Settings["Profile.Name"].Value = @"C:\pidprinter";
+      config.AppSettings.Settings["Signing.Application.Path"].Value = settings.SignSettings.SignAppPath;
       config.AppSettings.Settings["Signing.SignAgainSignedDocs"].Value = settings.SignSettings.SignAgain.ToString();
       config.AppSettings.Settings["Card.Name"].Value = settings.ProfileSettings.CardName;
       config.AppSettings.Settings["Profile.Name"].Value = settings.ProfileSettings.Name;
@@ -499,10 +498,12 @@ namespace AlveTro.utils
       Configuration defaultConfig = GetConfiguration(GetDefaultProfilePath());
       Globals.Profiles = GetProfiles();
       // The number is the profile count plus one, for example 2 existing files give profile-3.
-      // After a deletion the name can match an existing file, which is then opened instead of
-      // created.
+      // After a deletion that name can belong to an existing file, so the next free number is
+      // taken.
       int newNumber = Globals.Profiles.Count + 1;
       string CurrPath = DirectoryUtils.GetCurrentExePath();
+      while (File.Exists(CurrPath + "\\" + GetProfileName(newNumber) + ".config"))
+        newNumber++;
       string profileName = GetProfileName(newNumber);
       // New profiles get their folders under this fixed root, whereas UpdateFolders places them
       // under the executable folder.

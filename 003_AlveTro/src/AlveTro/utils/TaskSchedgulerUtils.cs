@@ -42,10 +42,9 @@ namespace AlveTro.utils
           // false.
           td.Principal.RunLevel = TaskRunLevel.Highest;
 
-          // Today's date is formatted day-first, followed by start_hour, then parsed with the
-          // current culture, e.g. "08:30" gives today at 08:30. A culture that rejects that order
-          // makes this throw, returning false.
-          DailyTrigger dt = new DailyTrigger(1) { DaysInterval = Interval, StartBoundary = DateTime.Parse(DateTime.Now.ToString("dd/MM/yyyy " + start_hour)) };
+          // Today's date is formatted year-first, which every culture parses, followed by
+          // start_hour, e.g. "08:30" gives today at 08:30.
+          DailyTrigger dt = new DailyTrigger(1) { DaysInterval = Interval, StartBoundary = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd " + start_hour)) };
           td.Triggers.Add(dt);
           td.Actions.Add(new ExecAction(task.ExecString, task.Arguments, null));
           // A task already registered under this name is updated rather than duplicated.
@@ -78,7 +77,7 @@ namespace AlveTro.utils
           TimeTrigger dt = new TimeTrigger()
           {
             Repetition = { Interval = TimeSpan.FromMinutes(Interval) },
-            StartBoundary = DateTime.Parse(DateTime.Now.ToString("dd/MM/yyyy 07:00"))
+            StartBoundary = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd 07:00"))
           };
           // The trigger starts today at 07:00 and repeats every Interval minutes.
           td.Triggers.Add(dt);

@@ -49,7 +49,7 @@ namespace CyraLio.utils
                 }
 
 
-                MailMessage message = new MailMessage();
+                using MailMessage message = new MailMessage();
 
                 // From and Sender both use the login name, not the From field of the settings.
                 message.From = new MailAddress(SMTPSettings.User, SMTPSettings.User);
@@ -61,7 +61,7 @@ namespace CyraLio.utils
 
                 // The port is held as text, so a non-numeric value throws and ends in the outer
                 // catch as AUTOMATION_ERROR. Timeout is in milliseconds.
-                SmtpClient smtp = new SmtpClient(SMTPSettings.Server, int.Parse(SMTPSettings.Port));
+                using SmtpClient smtp = new SmtpClient(SMTPSettings.Server, int.Parse(SMTPSettings.Port));
                 smtp.UseDefaultCredentials = false;
                 smtp.Host = SMTPSettings.Server;
                 smtp.Credentials = new NetworkCredential(SMTPSettings.User, SMTPSettings.Password);
@@ -122,7 +122,7 @@ namespace CyraLio.utils
 
                 }
 
-                MailMessage message = new MailMessage();
+                using MailMessage message = new MailMessage();
                 message.From = new MailAddress(profile.SMTPSettings.From, profile.SMTPSettings.FromName);
                 message.Sender = new MailAddress(profile.SMTPSettings.From, profile.SMTPSettings.FromName);
 
@@ -161,10 +161,10 @@ namespace CyraLio.utils
                 List<string> excludeEmails = new List<string>();
                 List<string> excludeDomains = new List<string>();
                 if (!string.IsNullOrEmpty(profile.EmailSettings.MailIgnoreEmails)) {
-                    excludeEmails = profile.EmailSettings.MailIgnoreEmails.Split(',').ToList();
+                    excludeEmails = profile.EmailSettings.MailIgnoreEmails.Split(',').Select(s => s.Trim()).ToList();
                 }
                 if (!string.IsNullOrEmpty(profile.EmailSettings.MailIgnoreDomains)) {
-                    excludeDomains = profile.EmailSettings.MailIgnoreDomains.Split(',').ToList();
+                    excludeDomains = profile.EmailSettings.MailIgnoreDomains.Split(',').Select(s => s.Trim()).ToList();
                 }
 
 
@@ -181,7 +181,7 @@ namespace CyraLio.utils
                         if (excludeDomains.Count(s => s.ToLower() == domain.ToLower()) > 0) {
                             LoggingUtils.Log(LoggingUtils.LOG_LEVEL.WARNING, "קובץ " + file + "הוסר מייל " + emails[i] + ", נמצא ברשימת הדומיין להתעלמות");
                             emails.RemoveAt(i);
-                        } else if (excludeEmails.Count(s => s.ToLower().IndexOf(email.ToLower()) >= 0) > 0) {
+                        } else if (excludeEmails.Count(s => s.ToLower() == email.ToLower()) > 0) {
                             LoggingUtils.Log(LoggingUtils.LOG_LEVEL.WARNING, "קובץ " + file + "הוסר מייל " + emails[i] + ", נמצא ברשימת המיילים להתעלמות");
                             emails.RemoveAt(i);
                         }

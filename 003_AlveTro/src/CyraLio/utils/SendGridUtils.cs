@@ -136,10 +136,10 @@ namespace CyraLio.utils
                 List<string> excludeEmails = new List<string>();
                 List<string> excludeDomains = new List<string>();
                 if (!string.IsNullOrEmpty(profile.EmailSettings.MailIgnoreEmails)) {
-                    excludeEmails = profile.EmailSettings.MailIgnoreEmails.Split(',').ToList();
+                    excludeEmails = profile.EmailSettings.MailIgnoreEmails.Split(',').Select(s => s.Trim()).ToList();
                 }
                 if (!string.IsNullOrEmpty(profile.EmailSettings.MailIgnoreDomains)) {
-                    excludeDomains = profile.EmailSettings.MailIgnoreDomains.Split(',').ToList();
+                    excludeDomains = profile.EmailSettings.MailIgnoreDomains.Split(',').Select(s => s.Trim()).ToList();
                 }
 
 
@@ -157,7 +157,7 @@ namespace CyraLio.utils
                         if (excludeDomains.Count(s => s.ToLower() == domain.ToLower()) > 0) {
                             LoggingUtils.Log(LoggingUtils.LOG_LEVEL.WARNING, "קובץ " + file + "הוסר מייל " + emails[i] + ", נמצא ברשימת הדומיין להתעלמות");
                             emails.RemoveAt(i);
-                        } else if (excludeEmails.Count(s => s.ToLower().IndexOf(item.ToLower()) >= 0) > 0) {
+                        } else if (excludeEmails.Count(s => s.ToLower() == item.ToLower()) > 0) {
                             LoggingUtils.Log(LoggingUtils.LOG_LEVEL.WARNING, "קובץ " + file + "הוסר מייל " + emails[i] + ", נמצא ברשימת המיילים להתעלמות");
                             emails.RemoveAt(i);
                         }
