@@ -6,7 +6,7 @@
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
 dotnet build "$root/ZENVIRENAutoSign.slnx" -nologo -v q
-out=$root/001_ZENVIRENAutoSignService/bin/Debug/net48
+out=$root/ZENVIRENAutoSign_Service/bin/Debug/net48
 bash "$root/stubs/ZENVIRENPrinterAction/launcher.sh" "$out"
 cd "$out"
 export MONO_IOMAP=all MONO_ENV_OPTIONS=--debug MONO_PATH="$root/stubs/ZENVIRENPrinterAction/bin/Debug/net48" PATH="$root/stubs/bin:$PATH"
