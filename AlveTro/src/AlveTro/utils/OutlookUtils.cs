@@ -12,7 +12,7 @@ using CyraLio.utils;
 
 namespace AlveTro.utils
 {
-    public class OutlookUtils
+    public partial class OutlookUtils
     {
         /// <summary>
         /// Never throws. Any exception is logged and reported as AUTOMATION_ERROR, and Success

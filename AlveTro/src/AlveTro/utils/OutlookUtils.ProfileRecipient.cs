@@ -11,7 +11,7 @@ namespace AlveTro.utils
     /// Sends a signed document through a local Outlook instance, addressed to the profile's main
     /// recipient and to the addresses found in the document.
     /// </summary>
-    public class OutlookUtils
+    public partial class OutlookUtils
     {
         /// <summary>
         /// Returns NO_EMAILS when no address is left after exclusions. Any exception, including
