@@ -35,11 +35,11 @@ namespace ZENVIRENAutoSign_Service
                 Logger.Log(Logger.LOG_LEVEL.Info, "Starting Service zenvirenAutoSignM Service", Logger.LOGGER_NAME.Service);
                 Logger.Log(Logger.LOG_LEVEL.Info, "Loading Configurations Started", Logger.LOGGER_NAME.Service);
 
-                // Settings hold seconds; multiplying by 1000 gives milliseconds for Thread.Sleep,
-                // e.g. 30 becomes 30000. A missing or non-numeric key throws here, and the start
-                // fails.
-                startInterval = int.Parse(ConfigurationManager.AppSettings["startInterval"]) * 1000;
-                sleepInterval = int.Parse(ConfigurationManager.AppSettings["sleepInterval"]) * 1000;
+                // Settings hold seconds; multiplying by Constants.SECOND gives milliseconds for
+                // Thread.Sleep, e.g. 30 becomes 30000. A missing or non-numeric key throws here,
+                // and the start fails.
+                startInterval = int.Parse(ConfigurationManager.AppSettings["startInterval"]) * Constants.SECOND;
+                sleepInterval = int.Parse(ConfigurationManager.AppSettings["sleepInterval"]) * Constants.SECOND;
                 zenvirenAutoSign = ConfigurationManager.AppSettings["zenvirenAutoSign"];
 
                 Globals.Settings = SettingsUtil.LoadDefaultSettings();

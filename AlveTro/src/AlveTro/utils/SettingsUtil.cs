@@ -507,7 +507,7 @@ namespace AlveTro.utils
       string profileName = GetProfileName(newNumber);
       // New profiles get their folders under this fixed root, whereas UpdateFolders places them
       // under the executable folder.
-      string fileName = @"C:\BridaRix\ZENVIREN-AutoSign\" + profileName;
+      string fileName = Constants.APP_PATH + "\\" + profileName;
       defaultConfig.AppSettings.Settings["Profile.Name"].Value = profileName;
       defaultConfig.AppSettings.Settings["Profile.Number"].Value = newNumber.ToString();
       defaultConfig.AppSettings.Settings["Directory.Base"].Value = fileName;

@@ -23,10 +23,10 @@ namespace CyraLio.utils
 
             smtp.EnableSSL = bool.Parse("false");
             smtp.From = "support@mailer.example";
-            smtp.Server = "smtp.office365.com";
+            smtp.Server = Constants.SMTP_SERVER;
             smtp.User = "support@mailer.example";
             smtp.Password = "SMTP_PASSWORD_PLACEHOLDER";
-            smtp.Port =  "587";
+            smtp.Port = Constants.SMTP_PORT.ToString();
 
             smtp.EnableSSL = Constants.SMTP_ENABLE_SSL;
             smtp.TimeOut = Constants.TimeOut;
