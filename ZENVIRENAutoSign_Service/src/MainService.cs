@@ -154,18 +154,18 @@ namespace ZENVIRENAutoSign_Service
             {
                 // Profiles and cards are loaded only while their lists are empty, so later changes
                 // are picked up only if a list is still empty.
-                if (AlveTro.classes.Globals.Profiles.Count == 0)
-                    AlveTro.classes.Globals.Profiles = SettingsUtil.GetProfiles();
+                if (Globals.Profiles.Count == 0)
+                    Globals.Profiles = SettingsUtil.GetProfiles();
 
-                if (AlveTro.classes.Globals.Cards.Count == 0)
-                    AlveTro.classes.Globals.Cards = ZENVIRENPrinterUtils.GetSmartCards(AlveTro.classes.Globals.Settings.SignSettings.SignAppPath);
+                if (Globals.Cards.Count == 0)
+                    Globals.Cards = ZENVIRENPrinterUtils.GetSmartCards(Globals.Settings.SignSettings.SignAppPath);
 
                 // Active profiles are read again on every pass, unlike profiles and cards.
-                AlveTro.classes.Globals.ActiveProfiles = SettingsUtil.GetActiveProfiles();
+                Globals.ActiveProfiles = SettingsUtil.GetActiveProfiles();
 
                 // Each profile replaces the shared Globals.Config, Settings and SignProcess, so
                 // after the loop they hold the last profile's values.
-                foreach (KeyValuePair<string,string> entry in AlveTro.classes.Globals.ActiveProfiles)
+                foreach (KeyValuePair<string,string> entry in Globals.ActiveProfiles)
                 {
                     //get config by name
                     Globals.Config = SettingsUtil.GetConfiguration(entry.Value);

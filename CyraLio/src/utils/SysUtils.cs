@@ -16,14 +16,12 @@ namespace CyraLio.utils
             // The path is rebuilt from the process name plus ".exe", so it assumes the executable
             // file name matches the process name.
             string exeName = string.Format("{0}.exe", Process.GetCurrentProcess().ProcessName);
-            string path = Path.Combine(startPath, exeName);
-            return path;
+            return Path.Combine(startPath, exeName);
         }
 
         public static string GetLoggedUserName()
         {
-            string user = Environment.UserName;
-            return user;
+            return Environment.UserName;
         }
 
         /// <summary>
@@ -137,9 +135,9 @@ namespace CyraLio.utils
                 }
 
             }
-            catch (Exception XC)
+            catch (Exception ex)
             {
-                return "לא מותקן/שגיאה " + XC.Message;
+                return "לא מותקן/שגיאה " + ex.Message;
             }
         }
         /// <summary>

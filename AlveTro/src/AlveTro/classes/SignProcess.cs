@@ -61,21 +61,16 @@ namespace AlveTro.classes
 
                 if (profile.DirectorySettings.UseNetworkDrive)
                 {
-                    networkDrive = new NetworkDrive();
-
                     List<string> drives = networkDrive.GetUnusedDrives();
 
-                    if (profile.DirectorySettings.UseNetworkDrive)
-                    {
-                        foreach (string drive in NetworkDrivesNames)
-                            networkDrive.DisconnectDrive(drive);
-                    }
+                    foreach (string drive in NetworkDrivesNames)
+                        networkDrive.DisconnectDrive(drive);
 
                     NetworkDrivesNames.Clear();
 
                     // Only the first five unused letters are kept. The five mappings below index 0
                     // to 4, so fewer than five free letters throws into the catch.
-                    NetworkDrivesNames.AddRange(drives.Take(5).ToList()); 
+                    NetworkDrivesNames.AddRange(drives.Take(5));
 
                     // Each folder gets its own letter, in the order given on NetworkDrivesNames,
                     // all with the same credentials.

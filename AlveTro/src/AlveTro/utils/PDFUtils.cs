@@ -18,9 +18,7 @@ namespace AlveTro.utils
             try
             {
                 PdfReader r = new PdfReader(file);
-                AcroFields acroFields = r.AcroFields;
-                List<string> signatureNames = acroFields.GetSignatureNames();
-                int signCnt = signatureNames.Count;
+                int signCnt = r.AcroFields.GetSignatureNames().Count;
                 r.Close();           
                 return signCnt;
             }catch

@@ -28,8 +28,7 @@ namespace AlveTro.utils
       {
         string DefaultProfilePath = GetDefaultProfilePath();
         Configuration config = GetConfiguration(DefaultProfilePath);
-        Settings settings = GetSettings(config);
-        return settings;
+        return GetSettings(config);
       }
       catch (Exception ex)
       {
@@ -60,8 +59,7 @@ namespace AlveTro.utils
       {
         string DefaultProfilePath = Path.Combine(System.IO.Directory.GetCurrentDirectory(), "profile.config");
         Configuration config = GetConfiguration(DefaultProfilePath);
-        Settings settings = GetSettings(config);
-        return settings;
+        return GetSettings(config);
       }
       catch (Exception ex)
       {
@@ -84,8 +82,7 @@ namespace AlveTro.utils
       // Mapping an arbitrary file as the exe configuration lets several profile files be opened
       // side by side. ConfigurationUserLevel.None means no per-user file is layered on top.
       ExeConfigurationFileMap configFileMap = new ExeConfigurationFileMap() { ExeConfigFilename = path };
-      Configuration config = ConfigurationManager.OpenMappedExeConfiguration(configFileMap, ConfigurationUserLevel.None);
-      return config;
+      return ConfigurationManager.OpenMappedExeConfiguration(configFileMap, ConfigurationUserLevel.None);
     }
 
     /// <summary>
@@ -186,7 +183,7 @@ namespace AlveTro.utils
         if (config.AppSettings.Settings[key] == null)
           return result;
         else
-          return config.AppSettings.Settings[key].Value.ToString();
+          return config.AppSettings.Settings[key].Value;
       }
       catch
       {
@@ -244,21 +241,21 @@ namespace AlveTro.utils
     /// </summary>
     public static Schedguler LoadSchedgulerSettings()
     {
-      Schedguler guler = new Schedguler();
+      Schedguler schedguler = new Schedguler();
       try
       {
         // The int is cast to the enum unchecked, so any number is accepted, even one with no named
         // member.
-        guler.IntervalType = (Schedguler.INTERVAL_TYPE)int.Parse(ConfigurationManager.AppSettings["Schedguler.Interval.Type"]);
-        guler.OnceADay = int.Parse(ConfigurationManager.AppSettings["Schedguler.Interval.OnceADay"]);
-        guler.EveryMinutes = int.Parse(ConfigurationManager.AppSettings["Schedguler.Interval.EveryMinutes"]);
+        schedguler.IntervalType = (Schedguler.INTERVAL_TYPE)int.Parse(ConfigurationManager.AppSettings["Schedguler.Interval.Type"]);
+        schedguler.OnceADay = int.Parse(ConfigurationManager.AppSettings["Schedguler.Interval.OnceADay"]);
+        schedguler.EveryMinutes = int.Parse(ConfigurationManager.AppSettings["Schedguler.Interval.EveryMinutes"]);
       }
       catch
       {
 
       }
 
-      return guler;
+      return schedguler;
     }
 
     /// <summary>
@@ -349,8 +346,7 @@ namespace AlveTro.utils
       if (!Globals.Profiles.ContainsKey(profileName))
         throw new Exception("Profile Name: `" + profileName + "` does not exists in the profiles definitions");
 
-      var _File = Globals.Profiles[profileName];
-      return _File;
+      return Globals.Profiles[profileName];
     }
 
     /// <summary>
@@ -469,15 +465,15 @@ namespace AlveTro.utils
     /// </summary>
     public static Settings UpdateFolders(Settings settings)
     {
-      string Path = DirectoryUtils.GetCurrentExePath();
-      settings.DirectorySettings.Base = Path + "\\" + settings.ProfileSettings.Name;
-      settings.DirectorySettings.Logs = Path + "\\" + settings.ProfileSettings.Name + "\\LOGS";
-      settings.DirectorySettings.Source = Path + "\\" + settings.ProfileSettings.Name + "\\IN";
-      settings.DirectorySettings.Signed = Path + "\\" + settings.ProfileSettings.Name + "\\OUT";
+      string CurrPath = DirectoryUtils.GetCurrentExePath();
+      settings.DirectorySettings.Base = CurrPath + "\\" + settings.ProfileSettings.Name;
+      settings.DirectorySettings.Logs = CurrPath + "\\" + settings.ProfileSettings.Name + "\\LOGS";
+      settings.DirectorySettings.Source = CurrPath + "\\" + settings.ProfileSettings.Name + "\\IN";
+      settings.DirectorySettings.Signed = CurrPath + "\\" + settings.ProfileSettings.Name + "\\OUT";
       // These sent folder names differ from those CreateNewProfile writes (SENT, NOT_SENT).
-      settings.DirectorySettings.Sent = Path + "\\" + settings.ProfileSettings.Name + "\\SIGNED_SENT";
-      settings.DirectorySettings.NotSent = Path + "\\" + settings.ProfileSettings.Name + "\\SIGNED_NOT_SENT";
-      settings.DirectorySettings.NotSigned = Path + "\\" + settings.ProfileSettings.Name + "\\NOT_SIGNED";
+      settings.DirectorySettings.Sent = CurrPath + "\\" + settings.ProfileSettings.Name + "\\SIGNED_SENT";
+      settings.DirectorySettings.NotSent = CurrPath + "\\" + settings.ProfileSettings.Name + "\\SIGNED_NOT_SENT";
+      settings.DirectorySettings.NotSigned = CurrPath + "\\" + settings.ProfileSettings.Name + "\\NOT_SIGNED";
       return settings;
     }
 
@@ -536,16 +532,14 @@ namespace AlveTro.utils
     public static string GetExecuteStringParameters(Settings settings)
     {
       // Always "/silent:1". Update reads this back to hide the GUI when run from the scheduler.
-      string Parameters = string.Format("/silent:1");
-      return Parameters;
+      return "/silent:1";
     }
     public static string BuildExecuteString(Settings settings)
     {
       string App = SysUtils.GetAppFullPath();
       string Parameters = GetExecuteStringParameters(settings);
       // Quoting keeps paths with spaces intact, e.g. "C:\Program Files\App\x.exe" /silent:1.
-      string ExecuteString = string.Format("\"{0}\" {1}", App, Parameters);
-      return ExecuteString;
+      return string.Format("\"{0}\" {1}", App, Parameters);
     }
 
     public static void Update(Settings settings, CommandLine commandLine)

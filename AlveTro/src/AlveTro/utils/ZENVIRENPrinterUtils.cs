@@ -50,11 +50,10 @@ namespace AlveTro.utils
             {
                 var sigCountBefore = PDFUtils.GetTotalSignatures(file);
 
-                string actionExec = SIGN_ACTION;
                 string actionArgument = string.Format("-s \"{0}\" ", file);                
                 // Success is judged by comparing signature counts, so this relies on the call
                 // returning only after the tool has finished with the file.
-                SysUtils.OpenProcess(actionExec, actionArgument, true);                
+                SysUtils.OpenProcess(SIGN_ACTION, actionArgument, true);                
 
                 var sigCountAfter = PDFUtils.GetTotalSignatures(file);
                 // A file unreadable both before and after counts 0 and 0, so the result is false.

@@ -15,13 +15,11 @@ namespace CyraLio.utils
 
         public static SmtpClient smtp { get; set; }
         /// <summary>
-        /// Built-in defaults for Send. The SSL flag set from the literal is then overwritten by
-        /// Constants.SMTP_ENABLE_SSL.
+        /// Built-in defaults for Send. The SSL flag comes from Constants.SMTP_ENABLE_SSL.
         /// </summary>
         private static Settings.SMTP LoadSMTPSettings() {
             Settings.SMTP smtp = new Settings.SMTP();
 
-            smtp.EnableSSL = bool.Parse("false");
             smtp.From = "support@mailer.example";
             smtp.Server = Constants.SMTP_SERVER;
             smtp.User = "support@mailer.example";
